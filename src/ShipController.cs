@@ -410,11 +410,11 @@ namespace TALRARIO
                 center += module.transform.localPosition;
             }
             // An empty module list would divide by zero here. With modules at (0,0) and (2,0) the
-            // center is (1,0): the ship moves +1 and the modules become (-1,0) and (1,0), so
-            // nothing moves in the world.
+            // center is (1,0): the ship moves by (1,0) turned as the ship is and the modules become
+            // (-1,0) and (1,0), so nothing moves in the world.
             center /= this.modules.Count;
             //put rigidbody to that center
-            this.transform.position += center;
+            this.transform.position += this.transform.rotation * center;
             //global position of center changed so tell all modules to subtract
             foreach (ShipModule module in this.modules)
             {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TALRARIO
+{
+    public class AsteroidController : MonoBehaviour
+    {
+    }
+}
