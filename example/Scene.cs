@@ -67,7 +67,7 @@ public class Scene
         GameObject go = new GameObject("Ship");
         go.transform.position = position;
         go.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, angle));
-        go.AddComponent<AudioSource>();
+        go.AddComponent<AudioSource>().volume = 0f;
         ShipController ship = go.AddComponent<ShipController>();
         ship.shipName = shipName;
         ship.explosionPrefab = explosion;

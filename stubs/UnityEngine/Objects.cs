@@ -43,7 +43,7 @@ public class Object
 
     public override bool Equals(object other)
     {
-        return this == other as Object;
+        return ReferenceEquals(this, other);
     }
 
     public override int GetHashCode()
