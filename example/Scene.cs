@@ -109,8 +109,8 @@ public class Scene
                     break;
                 case "step":
                     return this.Step(int.Parse(words[1]));
-                case "touch":
-                case "part":
+                case "touch" when this.Other != null:
+                case "part" when this.Other != null:
                     this.Contact(words[0] == "touch" ? "OnTriggerEnter2D" : "OnTriggerExit2D");
                     break;
                 case "board" when this.player.transform.parent == null && this.Other != null:
@@ -126,7 +126,7 @@ public class Scene
                 case "hit replicant":
                     this.Hit<ReplicantShipController>("Replicant");
                     break;
-                case "hit ship":
+                case "hit ship" when this.Other != null:
                     this.Hit(this.Other.gameObject, this.ship, Number(words[2]));
                     this.Hit(this.ship.gameObject, this.Other, Number(words[2]));
                     break;
