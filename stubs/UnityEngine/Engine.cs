@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine, not Unity itself: the frame loop, time, input, scenes and UI, with only
-// the members that the scripts and the example call.
+// Stand-in for the Unity engine, not Unity itself: the frame loop, time and input, with only the members
+// that the scripts and the example call.
 using System.Collections.Generic;
 using System.Linq;
 
