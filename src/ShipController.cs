@@ -154,7 +154,7 @@ namespace TALRARIO
 
             // Velocity is changed directly each fixed step, so acceleration is per step and
             // ignores mass. The magnitude is then capped at maxForwardSpeed.
-            this.rigidbody2D.velocity += new Vector2(moveInput.x, moveInput.y) * acceleration;
+            this.rigidbody2D.velocity += moveInput * acceleration;
             if (this.rigidbody2D.velocity.magnitude > this.maxForwardSpeed)
             {
                 this.rigidbody2D.velocity = this.rigidbody2D.velocity.normalized * this.maxForwardSpeed;
@@ -613,7 +613,7 @@ namespace TALRARIO
                     yield return new WaitForEndOfFrame();
                 }
 
-                HudController.instance.FadeOut(new Action(HudController.instance.ExitToMenu));
+                HudController.instance.FadeOut(HudController.instance.ExitToMenu);
             }
             else
             {
