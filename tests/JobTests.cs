@@ -34,7 +34,7 @@ public static class SceneCommands
     }
 }
 
-// Issue 3: flying, leaving and boarding a ship.
+// Flying, leaving and boarding a ship.
 public class FlightTests
 {
     [Fact]
@@ -81,7 +81,7 @@ public class FlightTests
     }
 }
 
-// Issue 4: ship modules and docking.
+// Ship modules and docking.
 public class DockingTests
 {
     [Fact]
@@ -164,7 +164,7 @@ public class DockingTests
     }
 }
 
-// Issue 5: what the player sees, life support and the ship's resources.
+// What the player sees, life support and the ship's resources.
 public class HudTests
 {
     [Fact]
@@ -230,7 +230,7 @@ public class HudTests
     }
 }
 
-// Issue 6: collisions, damage and the end of a ship.
+// Collisions, damage and the end of a ship.
 public class CollisionTests
 {
     [Fact]
